@@ -9,8 +9,6 @@ namespace Program.Tests
 {
     public class ProgramTests
     {
-        private static readonly int[] Degrees = { 1, 2, 4, 8, 16, 32, 64 };
-
         /// <summary>
         /// Starts the built program as its user does, with dotnet and its dll from this test's
         /// output folder, and returns the lines it printed.
@@ -57,15 +55,17 @@ namespace Program.Tests
         [Fact]
         public void DegreeOfParallelismPrintsFourteenTimingsInOrder()
         {
+            int[] degrees = { 1, 2, 4, 8, 16, 32, 64 };
+
             string[] lines = Run("DegreeOfParallelism.dll");
 
-            Assert.Equal(2 * Degrees.Length, lines.Length);
-            for (int i = 0; i < Degrees.Length; i++)
+            Assert.Equal(2 * degrees.Length, lines.Length);
+            for (int i = 0; i < degrees.Length; i++)
             {
-                Assert.Matches($@"^DegreeOfParallelism {Degrees[i]}\. Sum Calculated in: \d+([.,]\d+)?$", lines[i]);
+                Assert.Matches($@"^DegreeOfParallelism {degrees[i]}\. Sum Calculated in: \d+([.,]\d+)?$", lines[i]);
                 Assert.Matches(
-                    $@"^Parallelism = +{Degrees[i]} rewrite calculated values to results array by parallel with for in: \d+([.,]\d+)?$",
-                    lines[Degrees.Length + i]);
+                    $@"^Parallelism = +{degrees[i]} rewrite calculated values to results array by parallel with for in: \d+([.,]\d+)?$",
+                    lines[degrees.Length + i]);
             }
         }
     }
