@@ -160,8 +160,8 @@ namespace SumWithCalculation
                 }));
             }
             // Main is synchronous, so Result blocks until every task finishes.
-            double[] partialsSums = Task.WhenAll(tasks).Result;
-            sum = partialsSums.Sum();
+            double[] partialSums = Task.WhenAll(tasks).Result;
+            sum = partialSums.Sum();
             Console.WriteLine($"Simple {taskCount} tasks in: \t\t\t\t{stopwatch.ElapsedMilliseconds} \twith result {sum}");
         }
     }
